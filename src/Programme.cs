@@ -36,7 +36,7 @@ namespace Sikour
             bool suivant;
             bool eleve = Array.IndexOf(args, "--eleve") >= 0;
             // suivant is true only when this call created the mutex and thus owns it.
-            using (var mut = new System.Threading.Mutex(true, "Local\\Sikour-QS", out suivant))
+            using (var mut = new System.Threading.Mutex(true, "Global\\Sikour-QS", out suivant))
             {
                 if (!suivant && eleve)
                 {

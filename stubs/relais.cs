@@ -37,6 +37,6 @@ while (true)
             }
         }
         catch { }
-        hotes.TryRemove(id, out _);
+        hotes.TryRemove(KeyValuePair.Create(id, ws));
     });
 }

@@ -18,7 +18,7 @@ public class Tests
     public void UneSeuleInstanceEtNouveauMotDePasse()
     {
         var b = new Barrier(2);
-        new Thread(() => { var m = new Mutex(true, "Local\\Sikour-QS"); b.SignalAndWait(); b.SignalAndWait(); Thread.Sleep(1000); m.ReleaseMutex(); }).Start();
+        new Thread(() => { var m = new Mutex(true, "Global\\Sikour-QS"); b.SignalAndWait(); b.SignalAndWait(); Thread.Sleep(1000); m.ReleaseMutex(); }).Start();
         b.SignalAndWait();
         string titre = null, avant = null, apres = null;
         Assert.Equal(1, MainQS(f => { titre = f.Text; f.Close(); }));
