@@ -33,19 +33,19 @@ namespace Sikour
             // Une seule Sikour QS par PC.
             // En « élève » (?eleve), on attend que l’éventuelle ancienne fenêtre se ferme : un lien
             // relancé juste après un arrêt du serveur doit ramener les élèves (un peu d’attente, pas un refus).
-            bool suivant;
+            bool acquis;
             bool eleve = Array.IndexOf(args, "--eleve") >= 0;
-            // suivant is true only when this call created the mutex and thus owns it.
-            using (var mut = new System.Threading.Mutex(true, "Global\\Sikour-QS", out suivant))
+            // acquis is true only when this call created the mutex and thus owns it.
+            using (var mut = new System.Threading.Mutex(true, "Global\\Sikour-QS", out acquis))
             {
-                if (!suivant && eleve)
+                if (!acquis && eleve)
                 {
                     // Student launches wait up to 15 seconds for the older instance to release. An
                     // abandoned mutex passes ownership to this thread, so start-up continues.
-                    try { suivant = mut.WaitOne(15000); }
-                    catch (System.Threading.AbandonedMutexException) { suivant = true; }
+                    try { acquis = mut.WaitOne(15000); }
+                    catch (System.Threading.AbandonedMutexException) { acquis = true; }
                 }
-                if (!suivant)
+                if (!acquis)
                 {
                     FenetreDialogue.Demander(null, "Sikour QS est déjà ouvert",
                         "La fenêtre Sikour QS est déjà affichée sur ce poste (regardez dans la barre des tâches).",
